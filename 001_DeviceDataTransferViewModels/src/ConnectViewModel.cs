@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using DeviceDataTransfer.Helpers;
 using DeviceDataTransfer.Views.Dialogs;
 using System.Windows;
-using DeviceDataTransfer.Skin;
 using DeviceDataTransfer.Views.UserControls;
 using System.Windows.Media;
 using System.Windows.Input;
@@ -723,12 +722,12 @@ namespace DeviceDataTransfer.ViewModels
                         // and fails the next.
                         if (this.RequireSize > this.DestinationDevice.TotalSize)
                         {
-                            MessageDialog.ShowMessage(LanguageHelper.GetInstance().GetString("messagebox_destinationdevicerestsizetoosmall_text"), Application.Current.MainWindow, MessageDialogType.InformationWithOKTemplate);
+                            MessageDialog.ShowMessage(LanguageHelper.GetInstance().GetString("messagebox_destinationdevicertotalsizetoosmall_text"), Application.Current.MainWindow, MessageDialogType.InformationWithOKTemplate);
                             return;
                         }
                         if (this.RequireSize > this.DestinationDevice.RestSize)
                         {
-                            MessageDialog.ShowMessage(LanguageHelper.GetInstance().GetString("messagebox_destinationdevicertotalsizetoosmall_text"), Application.Current.MainWindow, MessageDialogType.InformationWithOKTemplate);
+                            MessageDialog.ShowMessage(LanguageHelper.GetInstance().GetString("messagebox_destinationdevicerestsizetoosmall_text"), Application.Current.MainWindow, MessageDialogType.InformationWithOKTemplate);
                             return;
                         }
                         // The IsClearDestinationDevice getter always returns false, so this branch

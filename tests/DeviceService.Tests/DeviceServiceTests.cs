@@ -5,21 +5,19 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using DeviceService;
+using DeviceDataTransfer.Tests;
 using Xunit;
 
 namespace DeviceService.Tests
 {
     /// <summary>
-    /// Each test plugs phones in as folders under a PHONES_DIR of its own run, and hears of them
-    /// through the one DevicesListenerService of the process.
+    /// Each test plugs its phones in (TestPhones) and hears of them through the one
+    /// DevicesListenerService of the process.
     /// </summary>
     public class DeviceServiceTests
     {
-        private static readonly string Root = Path.Combine(Path.GetTempPath(), "phones-" + Guid.NewGuid().ToString("N"));
-
         static DeviceServiceTests()
         {
-            Environment.SetEnvironmentVariable("PHONES_DIR", Root);
             DevicesListenerService.GetInstance().StartListen();
         }
 
@@ -48,25 +46,12 @@ namespace DeviceService.Tests
             }
         }
 
-        private static string PhoneFolder(string uuid, string ini, params string[] files)
-        {
-            string folder = Path.Combine(Root, uuid);
-            foreach (string file in files)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file)));
-                File.WriteAllText(Path.Combine(folder, file), file);
-            }
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "device.ini"), "UniqueDeviceID=" + uuid + "\n" + ini);
-            return folder;
-        }
-
         /// <summary>
         /// Plugs a phone in and gives the manager of its reported handle.
         /// </summary>
         private static DeviceManager Connect(string uuid, string ini, params string[] files)
         {
-            DeviceModeChangedArgs args = Await(uuid, DeviceState.ENUM_DEVICE_STATE_CONNECTED, () => PhoneFolder(uuid, ini, files));
+            DeviceModeChangedArgs args = Await(uuid, DeviceState.ENUM_DEVICE_STATE_CONNECTED, () => TestPhones.Write(uuid, ini, files));
             return new DeviceManager((int)args.DeviceHandle);
         }
 
@@ -85,22 +70,22 @@ namespace DeviceService.Tests
                 if (args.DeviceUUID == "listen-recovery")
                     recovery.Add(args);
             };
-            PhoneFolder("listen-recovery", "Status=3\n");
+            TestPhones.Write("listen-recovery", "Status=3\n");
 
             DeviceModeChangedArgs connected = Await("listen-1", DeviceState.ENUM_DEVICE_STATE_CONNECTED,
-                () => PhoneFolder("listen-1", "ProductType=iPhone9,3\nProductVersion=10.3.3\nTotalDataCapacity=64000\n"));
+                () => TestPhones.Write("listen-1", "ProductType=iPhone9,3\nProductVersion=10.3.3\nTotalDataCapacity=64000\n"));
             Assert.NotEqual(0, (int)connected.DeviceHandle);
             Assert.Equal("iPhone9,3", connected.Device.ProductType);
             Assert.Equal("10.3.3", connected.Device.ProductVersion);
             Assert.Equal(64000, connected.Device.TotalDataCapacity);
 
             DeviceModeChangedArgs gone = Await("listen-1", DeviceState.ENUM_DEVICE_STATE_DISCONNECTED,
-                () => Directory.Delete(Path.Combine(Root, "listen-1"), true));
+                () => Directory.Delete(Path.Combine(TestPhones.Root, "listen-1"), true));
             Assert.Equal(connected.DeviceHandle, gone.DeviceHandle);
 
-            Await("listen-2", DeviceState.ENUM_DEVICE_STATE_WAIT_TRUST, () => PhoneFolder("listen-2", "Trusted=0\n"));
+            Await("listen-2", DeviceState.ENUM_DEVICE_STATE_WAIT_TRUST, () => TestPhones.Write("listen-2", "Trusted=0\n"));
             Await("listen-2", DeviceState.ENUM_DEVICE_STATE_CONNECTED,
-                () => File.AppendAllText(Path.Combine(Root, "listen-2", "device.ini"), "Trusted=1\n"));
+                () => File.AppendAllText(Path.Combine(TestPhones.Root, "listen-2", "device.ini"), "Trusted=1\n"));
             Assert.Empty(recovery);
         }
 
@@ -115,7 +100,7 @@ namespace DeviceService.Tests
             Assert.True(locked.IsHasBackupPassword());
             Assert.NotEqual(0, locked.CheckiCareFoneApp());
 
-            DeviceModeChangedArgs args = Await("checks-2", DeviceState.ENUM_DEVICE_STATE_CONNECTED, () => PhoneFolder("checks-2", "HelperApp=1\nStatus=0\n"));
+            DeviceModeChangedArgs args = Await("checks-2", DeviceState.ENUM_DEVICE_STATE_CONNECTED, () => TestPhones.Write("checks-2", "HelperApp=1\nStatus=0\n"));
             DeviceManager ready = new DeviceManager((int)args.DeviceHandle);
             Assert.True(ready.IsUnlock());
             Assert.True(DeviceManager.IsNormal((int)args.DeviceHandle));
@@ -136,7 +121,7 @@ namespace DeviceService.Tests
         [Fact]
         public void BackupCopiesTheNamedCategoriesOfThisUnlockedPhone()
         {
-            string backups = Path.Combine(Root, "..", "backup-" + Guid.NewGuid().ToString("N"));
+            string backups = Path.Combine(TestPhones.Root, "..", "backup-" + Guid.NewGuid().ToString("N"));
             DeviceManager source = Connect("backup-1", "", "CONTACTS/a.vcf", "MESSAGES/m.txt", "CAMERA_ROLL/p.jpg");
 
             Assert.True(source.BackupPhoneData(backups, BackupOptions.BACKUP_CONTACTS | BackupOptions.BACKUP_MESSAGES, "backup-1"));
@@ -154,18 +139,18 @@ namespace DeviceService.Tests
         [Fact]
         public void RestorePutsTheBackupIntoTheDestinationBehindItsPassword()
         {
-            string backups = Path.Combine(Root, "..", "restore-" + Guid.NewGuid().ToString("N"));
+            string backups = Path.Combine(TestPhones.Root, "..", "restore-" + Guid.NewGuid().ToString("N"));
             DeviceManager source = Connect("restore-src", "BackupPassword=secret\n", "CONTACTS/a.vcf", "NOTES/n.txt");
             DeviceManager destination = Connect("restore-dst", "", "CONTACTS/old.vcf", "MUSIC/s.mp3");
             Assert.True(source.BackupPhoneData(backups, BackupOptions.BACKUP_CONTACTS, "restore-src"));
-            string[] before = Files(Path.Combine(Root, "restore-dst"));
+            string[] before = Files(Path.Combine(TestPhones.Root, "restore-dst"));
 
             Assert.False(destination.RecoreryPhoneData(backups, "restore-src", "restore-dst", "wrong", 0));
-            Assert.Equal(before, Files(Path.Combine(Root, "restore-dst")));
+            Assert.Equal(before, Files(Path.Combine(TestPhones.Root, "restore-dst")));
             Assert.True(destination.StopRecoveryContacts());
 
             Assert.True(destination.RecoreryPhoneData(backups, "restore-src", "restore-dst", "secret", 0));
-            Assert.Equal(new[] { "CONTACTS/a.vcf", "MUSIC/s.mp3", "device.ini" }, Files(Path.Combine(Root, "restore-dst")));
+            Assert.Equal(new[] { "CONTACTS/a.vcf", "MUSIC/s.mp3", "device.ini" }, Files(Path.Combine(TestPhones.Root, "restore-dst")));
             Assert.False(destination.StopRecoveryContacts());
             Assert.False(source.RecoreryPhoneData(backups, "restore-src", "restore-dst", "secret", 0));
         }
@@ -211,7 +196,7 @@ namespace DeviceService.Tests
             Assert.Equal("Anna's iPhone", phone.GetDeviceName());
             Assert.Equal("CONTACTS/a.vcf".Length, phone.GetDataSize(BackupOptions.BACKUP_CONTACTS));
             Assert.Equal("CONTACTS/a.vcf".Length + "MESSAGES/m.txt".Length, phone.GetDataSize(BackupOptions.BACKUP_CONTACTS | BackupOptions.BACKUP_MESSAGES));
-            Assert.Equal(Files(Path.Combine(Root, "data-1")).Where(f => f != "device.ini").Sum(f => f.Length), phone.GetDataSize(BackupOptions.BACKUP_SELECT_ALL));
+            Assert.Equal(Files(Path.Combine(TestPhones.Root, "data-1")).Where(f => f != "device.ini").Sum(f => f.Length), phone.GetDataSize(BackupOptions.BACKUP_SELECT_ALL));
 
             List<MediaInfoWrapper> medias = phone.GetAllMedias();
             Assert.Equal(new[] { (int)MediaKind.MUSIC, (int)MediaKind.MUSIC, (int)MediaKind.BOOK }, medias.Select(m => m.MediaType).OrderBy(t => t));
