@@ -25,11 +25,12 @@ public static unsafe class Module1
     /// </summary>
     public static int WiredConnEx(int handle)
     {
-        if (Phones.Folder(handle) == null)
+        Dictionary<string, string> ini = Phones.Ini(handle);
+        if (ini == null)
             return -1;
-        if (Phones.Value(handle, "Trusted", "1") != "1")
+        if (ini.GetValueOrDefault("Trusted", "1") != "1")
             return 2;
-        return Phones.Value(handle, "Unlocked", "1") == "1" ? 1 : 0;
+        return ini.GetValueOrDefault("Unlocked", "1") == "1" ? 1 : 0;
     }
 
     /// <summary>
@@ -165,7 +166,7 @@ public static unsafe class Module1
         string folder = Phones.Folder(handle);
         if (folder == null || !File.Exists(manifest))
             return false;
-        string backupPassword = File.ReadAllText(manifest).Trim().Substring("BackupPassword=".Length);
+        string backupPassword = Phones.Parse(File.ReadAllText(manifest)).GetValueOrDefault("BackupPassword", "");
         if (backupPassword != "" && backupPassword != password)
             return false;
         foreach (string dir in Directory.GetDirectories(backupPath))

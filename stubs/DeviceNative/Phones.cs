@@ -64,10 +64,11 @@ internal static class Phones
                 known[phone.Key] = new KeyValuePair<int, string>(handle, phone.Value);
                 lock (sync)
                     folders[handle] = phone.Key;
-                if (Value(handle, "Status", "0") != "0")
+                Dictionary<string, string> ini = Parse(phone.Value);
+                if (ini.GetValueOrDefault("Status", "0") != "0")
                     Report(handle, DeviceState.ENUM_DEVICE_STATE_RECOVERY);
                 else
-                    Report(handle, Value(handle, "Trusted", "1") == "1" ? DeviceState.ENUM_DEVICE_STATE_CONNECTED : DeviceState.ENUM_DEVICE_STATE_WAIT_TRUST);
+                    Report(handle, ini.GetValueOrDefault("Trusted", "1") == "1" ? DeviceState.ENUM_DEVICE_STATE_CONNECTED : DeviceState.ENUM_DEVICE_STATE_WAIT_TRUST);
             }
             Thread.Sleep(250);
         }
@@ -111,8 +112,14 @@ internal static class Phones
     {
         string folder = Folder(handle);
         string text = folder == null ? null : Read(Path.Combine(folder, "device.ini"));
-        if (text == null)
-            return null;
+        return text == null ? null : Parse(text);
+    }
+
+    /// <summary>
+    /// Key=Value lines as keys and values.
+    /// </summary>
+    public static Dictionary<string, string> Parse(string text)
+    {
         Dictionary<string, string> ini = new Dictionary<string, string>();
         foreach (string line in text.Split('\n'))
         {

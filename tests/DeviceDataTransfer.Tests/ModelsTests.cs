@@ -74,6 +74,7 @@ namespace DeviceDataTransfer.Tests
                 "CAMERA_ROLL/p.jpg", "APP_PHOTOS/q.png", "MUSIC/s.mp3", "MUSIC/t.mp3", "BOOK/b.epub", "APP_DOCUMENT/d.doc");
             device.initDeviceDataTree();
             DeviceDataTree tree = device.DeviceDataTree;
+            tree.UpdataTree();
 
             Assert.Equal("CONTACTS/a.vcf".Length, tree.FindChildByName("datatree_communicationdata_contacts").DataSize);
             Assert.Equal("MESSAGES/m.txt".Length + "MESSAGE_ATTACHMENTS/x.jpg".Length, tree.FindChildByName("datatree_communicationdata_messages").DataSize);
@@ -95,6 +96,7 @@ namespace DeviceDataTransfer.Tests
             ConnectedDeviceInfo device = Connect("select-1", "", "CONTACTS/a.vcf", "NOTES/n.txt", "MUSIC/s.mp3");
             device.initDeviceDataTree();
             DeviceDataTree tree = device.DeviceDataTree;
+            tree.UpdataTree();
             List<string> raised = new List<string>();
             tree.Root.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
 

@@ -8,7 +8,7 @@ namespace DeviceDataTransfer.Models
 {
     /// <summary>
     /// A phone's data as a tree: the communication, personal and media groups and the app data,
-    /// every node selected at first, each leaf sized from the phone.
+    /// every node selected at first. UpdataTree sizes each leaf from the phone.
     /// </summary>
     public class DeviceDataTree
     {
@@ -61,7 +61,6 @@ namespace DeviceDataTransfer.Models
                 parent.AddChild(NewNode(leaf));
             }
             this.Root.IsSelected = true;
-            this.UpdataTree();
         }
 
         public DataTreeNode Root { get; private set; }
