@@ -107,6 +107,27 @@ namespace DeviceService
             return true;
         }
 
+        /// <summary>
+        /// Puts the source phone's medias of this kind into this phone, beside its own. Only while
+        /// this phone is unlocked and trusted; on success the kind's recovery status is finished.
+        /// </summary>
+        public bool RecoveryMedias(DeviceManager source, MediaKind kind)
+        {
+            if (!IsUnlock() || !Module1.CopyMedias(source.m_deviceHandle, m_deviceHandle, kind))
+            {
+                return false;
+            }
+            if (kind == MediaKind.BOOK)
+            {
+                iBookRecoveryStatus = RecoveryStatus.EM_FINISH;
+            }
+            else
+            {
+                MediasRecoveryStatus = RecoveryStatus.EM_FINISH;
+            }
+            return true;
+        }
+
         private string GetUniqueDeviceID()
         {
             using (DeviceInfoWrapper info = new DeviceInfoWrapper())

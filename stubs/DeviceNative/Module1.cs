@@ -140,6 +140,20 @@ public static unsafe class Module1
     }
 
     /// <summary>
+    /// Copies the files of the source phone's folder of this media kind into the destination
+    /// phone's folder of the same name, beside what is there; false when either phone is missing.
+    /// </summary>
+    public static bool CopyMedias(int sourceHandle, int handle, MediaKind kind)
+    {
+        string folder = Phones.Folder(handle);
+        if (Phones.Folder(sourceHandle) == null || folder == null)
+            return false;
+        foreach (string dir in Phones.DataFolders(sourceHandle, new[] { kind.ToString() }))
+            Phones.Copy(dir, Path.Combine(folder, kind.ToString()));
+        return true;
+    }
+
+    /// <summary>
     /// Copies the phone's data folders of these categories (all for null) into a new backup at
     /// backupPath, with a Manifest.ini that keeps the phone's backup password.
     /// </summary>

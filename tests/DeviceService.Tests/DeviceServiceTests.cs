@@ -156,6 +156,23 @@ namespace DeviceService.Tests
         }
 
         [Fact]
+        public void RecoveryMediasPutsOneKindBesideTheDestinationsFilesWhileUnlocked()
+        {
+            DeviceManager source = Connect("medias-src", "", "MUSIC/a.mp3", "RINGTONE/r.m4r", "BOOK/b.epub");
+            DeviceManager destination = Connect("medias-dst", "", "MUSIC/own.mp3", "CONTACTS/c.vcf");
+
+            Assert.True(destination.RecoveryMedias(source, MediaKind.MUSIC));
+            Assert.Equal(new[] { "CONTACTS/c.vcf", "MUSIC/a.mp3", "MUSIC/own.mp3", "device.ini" }, Files(Path.Combine(TestPhones.Root, "medias-dst")));
+            Assert.Equal(RecoveryStatus.EM_FINISH, destination.MediasRecoveryStatus);
+            Assert.False(destination.RecoveryMedias(new DeviceManager(), MediaKind.BOOK));
+
+            DeviceManager locked = Connect("medias-locked", "Unlocked=0\n", "MUSIC/own.mp3");
+            string[] before = Files(Path.Combine(TestPhones.Root, "medias-locked"));
+            Assert.False(locked.RecoveryMedias(source, MediaKind.MUSIC));
+            Assert.Equal(before, Files(Path.Combine(TestPhones.Root, "medias-locked")));
+        }
+
+        [Fact]
         public void RecoveryProgressReportsUntilCountReachedOrStopped()
         {
             DeviceManager manager = new DeviceManager();

@@ -36,7 +36,7 @@ namespace DeviceDataTransfer.Models
             { "datatree_appdata", BackupOptions.BACKUP_APP_DOCUMENT },
         };
 
-        private static readonly Dictionary<string, MediaKind> LeafMedias = new Dictionary<string, MediaKind>
+        public static readonly Dictionary<string, MediaKind> LeafMedias = new Dictionary<string, MediaKind>
         {
             { "datatree_mediadata_musics", MediaKind.MUSIC },
             { "datatree_mediadata_ringtones", MediaKind.RINGTONE },
