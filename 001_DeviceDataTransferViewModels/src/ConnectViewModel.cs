@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Globalization;
 using System.Text;
 using DeviceDataTransfer.Models;
 using Peldabex.UI.Presentation;
@@ -96,26 +97,29 @@ namespace DeviceDataTransfer.ViewModels
         /// </summary>
         private bool UpdatePreparedDeviceCollection()
         {
-            // Captured before the list is swapped so the same pair can be assigned back once the
-            // new list is published.
-            ConnectedDeviceInfo device1 = this.SourceDevice;
-            ConnectedDeviceInfo device2 = this.DestinationDevice;
-
-            List<ConnectedDeviceInfo> devicecollection = new List<ConnectedDeviceInfo>();
-            foreach (var item in this.AllDeviceList)
+            lock (prepareddevicecollectionlock)
             {
-                devicecollection.Add(item);
+                // Captured before the list is swapped so the same pair can be assigned back once
+                // the new list is published.
+                ConnectedDeviceInfo device1 = this.SourceDevice;
+                ConnectedDeviceInfo device2 = this.DestinationDevice;
+
+                List<ConnectedDeviceInfo> devicecollection = new List<ConnectedDeviceInfo>();
+                foreach (var item in this.AllDeviceList)
+                {
+                    devicecollection.Add(item);
+                }
+                // A new list object is assigned rather than the old one being cleared, so the
+                // binding sees a new reference when the change notification fires.
+                this.prepareddevicecollection = devicecollection;
+                this.RaisePropertyChanged("PreParedDeviceCollection");
+                this.RaisePropertyChanged("HasMoreThanThreeDevices");
+                // The SourceDevice setter raises its notifications even when the value is
+                // unchanged, so this reassignment refreshes the source-side bindings. The
+                // DestinationDevice setter raises only on a real change.
+                this.SourceDevice = device1;
+                this.DestinationDevice = device2;
             }
-            // A new list object is assigned rather than the old one being cleared, so the binding
-            // sees a new reference when the change notification fires.
-            this.prepareddevicecollection = devicecollection;
-            this.RaisePropertyChanged("PreParedDeviceCollection");
-            this.RaisePropertyChanged("HasMoreThanThreeDevices");
-            // The SourceDevice setter raises its notifications even when the value is unchanged,
-            // so this reassignment refreshes the source-side bindings. The DestinationDevice
-            // setter raises only on a real change.
-            this.SourceDevice = device1;
-            this.DestinationDevice = device2;
             foreach (var item in this.prepareddevicecollection)
             {
                 // Each device refreshes its own state after the pair is restored.
@@ -544,22 +548,27 @@ namespace DeviceDataTransfer.ViewModels
                             // Waits about one second so the entry animation can play before the
                             // devices swap.
                             Thread.Sleep(1000);
-                            ConnectedDeviceInfo temp = this.SourceDevice;
-                            ConnectedDeviceInfo temp2 = this.DestinationDevice;
+                            // Held with the device-list handler, so a phone that connects or
+                            // leaves does not fill a slot in the middle of the swap.
+                            lock (prepareddevicecollectionlock)
+                            {
+                                ConnectedDeviceInfo temp = this.SourceDevice;
+                                ConnectedDeviceInfo temp2 = this.DestinationDevice;
 
-                            // Both sides are cleared before the swap. If the swap were direct,
-                            // setting Source to the old target and then Destination to the old
-                            // source would make the Destination setter clear IsSelected on the
-                            // device that had just become the source. Going through null leaves
-                            // both devices selected.
-                            this.SourceDevice = null;
-                            this.DestinationDevice = null;
+                                // Both sides are cleared before the swap. If the swap were direct,
+                                // setting Source to the old target and then Destination to the old
+                                // source would make the Destination setter clear IsSelected on the
+                                // device that had just become the source. Going through null leaves
+                                // both devices selected.
+                                this.SourceDevice = null;
+                                this.DestinationDevice = null;
 
 
-                            // These setters run on the worker thread. The property notifications
-                            // they raise are not marshalled here.
-                            this.SourceDevice = temp2;
-                            this.DestinationDevice = temp;
+                                // These setters run on the worker thread. The property
+                                // notifications they raise are not marshalled here.
+                                this.SourceDevice = temp2;
+                                this.DestinationDevice = temp;
+                            }
 
                             DispatcherHelper.CheckBeginInvokeOnUI(() =>
                             {
@@ -1232,16 +1241,15 @@ namespace DeviceDataTransfer.ViewModels
                 {
                     double x = 100 * Math.Sin(angle);
                     double y = 100 - 100 * Math.Cos(angle);
-                    // The coordinates come from double.ToString(), which follows the current
-                    // culture's decimal separator, and Geometry.Parse expects invariant
-                    // formatting.
-                    geometrydata = String.Format(geometrydata, "A100,100 0 1 1 " + x.ToString() + "," + y.ToString());
+                    // The coordinates are written in the invariant culture, which Geometry.Parse
+                    // expects.
+                    geometrydata = String.Format(geometrydata, "A100,100 0 1 1 " + x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
                     double x = 100 * Math.Sin(angle);
                     double y = 100 - 100 * Math.Cos(angle);
-                    geometrydata = String.Format(geometrydata, "A100,100 0 0 1 " + x.ToString() + "," + y.ToString());
+                    geometrydata = String.Format(geometrydata, "A100,100 0 0 1 " + x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture));
                 }
                 return Geometry.Parse(geometrydata);
             }
@@ -1262,7 +1270,7 @@ namespace DeviceDataTransfer.ViewModels
 
                 double startx = 100 * Math.Sin(destinationangle);
                 double starty = 100 - 100 * Math.Cos(destinationangle);
-                string geometrydata = "M 0,100 L" + startx.ToString() + "," + starty.ToString() + " {0} L0,100";
+                string geometrydata = "M 0,100 L" + startx.ToString(CultureInfo.InvariantCulture) + "," + starty.ToString(CultureInfo.InvariantCulture) + " {0} L0,100";
                 double sourceangle = (double)this.RequireSize / (double)this.DestinationDevice.TotalSize * Math.PI * 2;
                 // Clamped so used plus selected never passes a full turn. Example: 75% used with
                 // 40% selected gives 1.5π + 0.8π, so the selected wedge is trimmed to 0.5π.
@@ -1276,13 +1284,13 @@ namespace DeviceDataTransfer.ViewModels
                 {
                     double x = 100 * Math.Sin(destinationangle + sourceangle);
                     double y = 100 - 100 * Math.Cos(destinationangle + sourceangle);
-                    geometrydata = String.Format(geometrydata, "A100,100 0 1 1 " + x.ToString() + "," + y.ToString());
+                    geometrydata = String.Format(geometrydata, "A100,100 0 1 1 " + x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture));
                 }
                 else
                 {
                     double x = 100 * Math.Sin(destinationangle + sourceangle);
                     double y = 100 - 100 * Math.Cos(destinationangle + sourceangle);
-                    geometrydata = String.Format(geometrydata, "A100,100 0 0 1 " + x.ToString() + "," + y.ToString());
+                    geometrydata = String.Format(geometrydata, "A100,100 0 0 1 " + x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture));
                 }
                 return Geometry.Parse(geometrydata);
             }
@@ -1352,27 +1360,30 @@ namespace DeviceDataTransfer.ViewModels
         /// </summary>
         public void OnDeviceListChanged(object sender)
         {
-            this.AllDeviceList = ConnectedDeviceList.GetInstance().QueryAll();
-            if (this.SourceDevice != null)
+            lock (prepareddevicecollectionlock)
             {
-                // Re-queried by UUID so both sides point at the objects in the fresh list. A phone
-                // that has left comes back as null.
-                this.SourceDevice = ConnectedDeviceList.GetInstance().Query(this.SourceDevice.UUID);
-            }
-            if (this.DestinationDevice != null)
-            {
-                this.DestinationDevice = ConnectedDeviceList.GetInstance().Query(this.DestinationDevice.UUID);
-            }
-            if (this.SourceDevice == null)
-            {
-                // An empty side is filled with the first device that is not the other side. With a
-                // single phone, only the side filled first gets it.
-                this.SourceDevice = this.AllDeviceList.FirstOrDefault(p => (this.DestinationDevice != null) ? p.UUID != this.DestinationDevice.UUID : true);
-            }
-            if (this.DestinationDevice == null)
-            {
-                this.DestinationDevice = this.AllDeviceList.FirstOrDefault(p => (this.SourceDevice != null) ? p.UUID != this.SourceDevice.UUID : true);
+                this.AllDeviceList = ConnectedDeviceList.GetInstance().QueryAll();
+                if (this.SourceDevice != null)
+                {
+                    // Re-queried by UUID so both sides point at the objects in the fresh list. A
+                    // phone that has left comes back as null.
+                    this.SourceDevice = ConnectedDeviceList.GetInstance().Query(this.SourceDevice.UUID);
+                }
+                if (this.DestinationDevice != null)
+                {
+                    this.DestinationDevice = ConnectedDeviceList.GetInstance().Query(this.DestinationDevice.UUID);
+                }
+                if (this.SourceDevice == null)
+                {
+                    // An empty side is filled with the first device that is not the other side.
+                    // With a single phone, only the side filled first gets it.
+                    this.SourceDevice = this.AllDeviceList.FirstOrDefault(p => (this.DestinationDevice != null) ? p.UUID != this.DestinationDevice.UUID : true);
+                }
+                if (this.DestinationDevice == null)
+                {
+                    this.DestinationDevice = this.AllDeviceList.FirstOrDefault(p => (this.SourceDevice != null) ? p.UUID != this.SourceDevice.UUID : true);
 
+                }
             }
 
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
