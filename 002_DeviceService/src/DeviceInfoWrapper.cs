@@ -502,10 +502,10 @@ namespace DeviceService
         /// </summary>
         unsafe private void Destroy()
 		{
-			// The pointer is not cleared after freeing, so a second Dispose would free the same
-			// memory again.
+			// The pointer is cleared after freeing, so a second Dispose frees nothing.
 			if (m_pDeviceInfo != null)
 				NativeMethods.delete((void*)m_pDeviceInfo, 236u);
+			m_pDeviceInfo = null;
 		}
         protected virtual void Dispose(bool disposing)
 		{

@@ -26,20 +26,26 @@ namespace DeviceService
             if (null == _instance)
             {
                 _mut.WaitOne();
-                if (null == _instance)
+                try
                 {
-                    _instance = new Logger();
-                    // Writes from inside the mutex, which is safe because logMessage does not take
-                    // the mutex.
-                    _instance.logMessage("Logger Initilized");
+                    if (null == _instance)
+                    {
+                        _instance = new Logger();
+                        // Writes from inside the mutex, which is safe because logMessage does not
+                        // take the mutex.
+                        _instance.logMessage("Logger Initilized");
+                    }
                 }
-                _mut.ReleaseMutex();
+                finally
+                {
+                    _mut.ReleaseMutex();
+                }
             }
             return _instance;
         }
 
         /// <summary>
-        /// Writes are not synchronised, so callers on different threads can interleave lines.
+        /// Writes are taken one at a time, so callers on different threads never interleave lines.
         /// </summary>
         public void logMessage(string msg)
         {
@@ -47,10 +53,13 @@ namespace DeviceService
             {
                 string time = System.DateTime.Now.ToString("HH:mm:ss.fff");
                 
-                sw.WriteLine(time+" " + msg);
-                // Flushing after every line keeps the log complete if the process dies, at the
-                // cost of one disk write per message.
-                sw.Flush();
+                lock (sw)
+                {
+                    sw.WriteLine(time+" " + msg);
+                    // Flushing after every line keeps the log complete if the process dies, at
+                    // the cost of one disk write per message.
+                    sw.Flush();
+                }
             }
         }
     }

@@ -78,6 +78,11 @@ namespace DeviceService.Tests
             Assert.Equal("iPhone9,3", connected.Device.ProductType);
             Assert.Equal("10.3.3", connected.Device.ProductVersion);
             Assert.Equal(64000, connected.Device.TotalDataCapacity);
+            using (DeviceInfoWrapper record = new DeviceInfoWrapper())
+            {
+                unsafe { record.deviceInfo = Module1.GetDeviceInfo((int)connected.DeviceHandle); }
+                record.Dispose();
+            }
 
             DeviceModeChangedArgs gone = Await("listen-1", DeviceState.ENUM_DEVICE_STATE_DISCONNECTED,
                 () => Directory.Delete(Path.Combine(TestPhones.Root, "listen-1"), true));
