@@ -38,7 +38,7 @@ namespace DeviceService
 				// Copies icon_size bytes on every read, so each call allocates a new array.
 				byte[] iconData = new byte[m_AppInfo->icon_size];
 				Marshal.Copy(new IntPtr(m_AppInfo->icon_data), iconData, 0, m_AppInfo->icon_size);
-				return (m_AppInfo != null) ? iconData : null;
+				return iconData;
 			}
 		}
 

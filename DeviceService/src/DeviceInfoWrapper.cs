@@ -483,7 +483,7 @@ namespace DeviceService
 			{
 
 				// Any nonzero native value counts as charging, and no record reads as false.
-				return (this.m_pDeviceInfo != null) ? !(0 == m_pDeviceInfo->BatteryIsCharging) : false;
+				return (this.m_pDeviceInfo != null) ? m_pDeviceInfo->BatteryIsCharging != 0 : false;
 			}
 		}
         
@@ -504,7 +504,7 @@ namespace DeviceService
 		{
 			// The pointer is cleared after freeing, so a second Dispose frees nothing.
 			if (m_pDeviceInfo != null)
-				NativeMethods.delete((void*)m_pDeviceInfo, 236u);
+				NativeMethods.delete(m_pDeviceInfo, 236u);
 			m_pDeviceInfo = null;
 		}
         protected virtual void Dispose(bool disposing)

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System.Threading;
 using System.Runtime.InteropServices;
 
 namespace DeviceService

@@ -15,7 +15,6 @@ namespace DeviceService
         private StreamWriter sw;
         private Logger()
         {
-            sw = null;
             var path = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "DeviceDataTransferDLL.log");
             // Passing true appends to an existing log instead of truncating it.
             sw = new StreamWriter(path, true);

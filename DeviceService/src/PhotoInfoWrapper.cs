@@ -21,8 +21,7 @@ namespace DeviceService
                     // Returns 0 cast to the album type when no record is attached.
                     return 0;
                 }
-                IPhotoAlbumType type = (IPhotoAlbumType)m_PhotoInfo->type;
-                return type;
+                return (IPhotoAlbumType)m_PhotoInfo->type;
             }
         } 
 		public unsafe ValueType DateCreated
@@ -79,7 +78,7 @@ namespace DeviceService
 				// returned by the previous read.
 				thumbnailData = new byte[length];
 				Marshal.Copy(new IntPtr(m_PhotoInfo->thumbnail_data), thumbnailData, 0, m_PhotoInfo->thumbnail_size);
-				return (m_PhotoInfo != null) ? thumbnailData : null;
+				return thumbnailData;
 			}
 		}
 
