@@ -41,7 +41,7 @@ namespace DeviceDataTransfer.ViewModels
     /// </summary>
     public class ConnectViewModel : ViewModelBase
     {
-        private Views.Dialogs.CheckiCloudOpenDialog checkiclouddialog = new Views.Dialogs.CheckiCloudOpenDialog();
+        private CheckiCloudOpenDialog checkiclouddialog = new CheckiCloudOpenDialog();
         public ConnectViewModel()
             : base()
         {
@@ -670,7 +670,7 @@ namespace DeviceDataTransfer.ViewModels
                                 LogHelper.WriteLog(ex.Message, ex);
                                 IsSuccess = false;
                             }
-                        }).ContinueWith((pram) =>
+                        }).ContinueWith((task) =>
                         {
                             this.IsLoading = false;
                             this.RaisePropertyChanged("IsLoadingShow");
@@ -849,7 +849,7 @@ namespace DeviceDataTransfer.ViewModels
                                             }
                                             // This flag is written from the worker thread and read
                                             // after ShowDialog returns.
-                                            iCare.IsiCareFoneOk = this.DestinationDevice.Manager.CheckiCareFoneApp() != 0 ? false : true;
+                                            iCare.IsiCareFoneOk = this.DestinationDevice.Manager.CheckiCareFoneApp() == 0;
                                             if (iCare.IsiCareFoneOk)
                                             {
                                                 break;
@@ -1197,8 +1197,7 @@ namespace DeviceDataTransfer.ViewModels
                 return new RelayCommand(
                     p =>
                     {
-                        Window window;
-                        window = new ConnectHelpDialog();
+                        Window window = new ConnectHelpDialog();
                         window.Owner = Application.Current.MainWindow;
                         window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
@@ -1233,7 +1232,7 @@ namespace DeviceDataTransfer.ViewModels
                 // The angle is the used share of a full turn. Example: 16 used of 64 total gives
                 // 0.25 × 2π = π/2, and the arc ends at (100,100). A TotalSize of 0 would give a
                 // non-finite angle.
-                double angle = (double)this.DestinationDevice.UsedSize / (double)this.DestinationDevice.TotalSize * Math.PI * 2;
+                double angle = (double)this.DestinationDevice.UsedSize / this.DestinationDevice.TotalSize * Math.PI * 2;
 
                 // Past half a turn, with a tolerance of 0.0001, the large-arc flag becomes 1 so
                 // the longer arc is drawn.
@@ -1266,12 +1265,12 @@ namespace DeviceDataTransfer.ViewModels
                 }
                 // The source wedge starts where the used-space wedge ends, so the two slices sit
                 // next to each other.
-                double destinationangle = (double)this.DestinationDevice.UsedSize / (double)this.DestinationDevice.TotalSize * Math.PI * 2;
+                double destinationangle = (double)this.DestinationDevice.UsedSize / this.DestinationDevice.TotalSize * Math.PI * 2;
 
                 double startx = 100 * Math.Sin(destinationangle);
                 double starty = 100 - 100 * Math.Cos(destinationangle);
                 string geometrydata = "M 0,100 L" + startx.ToString(CultureInfo.InvariantCulture) + "," + starty.ToString(CultureInfo.InvariantCulture) + " {0} L0,100";
-                double sourceangle = (double)this.RequireSize / (double)this.DestinationDevice.TotalSize * Math.PI * 2;
+                double sourceangle = (double)this.RequireSize / this.DestinationDevice.TotalSize * Math.PI * 2;
                 // Clamped so used plus selected never passes a full turn. Example: 75% used with
                 // 40% selected gives 1.5π + 0.8π, so the selected wedge is trimmed to 0.5π.
                 if (destinationangle + sourceangle - Math.PI * 2 > 0.0001)
@@ -1395,8 +1394,7 @@ namespace DeviceDataTransfer.ViewModels
 
         public void OnDataTreeChanged(object sender, PropertyChangedEventArgs arg)
         {
-            string propertyname = arg.PropertyName;
-            switch (propertyname)
+            switch (arg.PropertyName)
             {
                 // Only the selected-size change matters here. It refreshes every size figure and
                 // pie slice on screen.
@@ -1439,8 +1437,7 @@ namespace DeviceDataTransfer.ViewModels
         }
         public void OnConnectViewModelChanged(object sender, PropertyChangedEventArgs arg)
         {
-            string propertyname = arg.PropertyName;
-            switch (propertyname)
+            switch (arg.PropertyName)
             {
                 case "SourceDeviceStatus":
                 case "DestinationDeviceStatus":
